@@ -29,7 +29,7 @@ namespace ContractManagerLib
         }
         public DataTable Query(Hashtable ht, out int totalCount)
         {
-            ParameterList pl = PublicFunction.Hashtable2PlNoTrans(ht);
+            ParameterList pl = PublicFuction.Hashtable2PlNoTrans(ht);
             DataSet ds = new DataSet();
             DataSource.RunProc("OA_Contract_Template_Query",pl,ds);
             totalCount = PublicFuction.CNullToInt(ds.Tables[1].Rows[0][0]);
