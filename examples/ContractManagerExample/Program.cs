@@ -6,7 +6,7 @@ using ContractManagerLib;
 namespace ContractManagerExample
 {
     /// <summary>
-    /// 示例：建三级合同目录，绑定到下拉列表并打印
+    /// 示例：建三级合同目录，绑定到下拉列表并打印；按目录的编号规则添加两份合同
     /// </summary>
     class Program
     {
@@ -24,6 +24,19 @@ namespace ContractManagerExample
             foreach (ListItem item in list.Items)
             {
                 Console.WriteLine(item.Text + "\t" + item.Value);
+            }
+
+            // 合同的 34 个值：编号取子目录的规则，其余按需填写
+            string values = "'" + catalog.findItem(childID).Rows[0]["ContractIDRule"] + "'§'保洁服务合同'§null§null§null§" + childID;
+            for (int i = 6; i < 34; i++)
+            {
+                values += "§null";
+            }
+            ContractInfo info = new ContractInfo();
+            for (int i = 0; i < 2; i++)
+            {
+                info.InsertData(values, "1", "0");
+                Console.WriteLine("合同编号: " + info.GetMaxContractID(long.Parse(childID)));
             }
         }
 

@@ -12,6 +12,60 @@ namespace ContractManagerLib.Tests
     /// </summary>
     static class Db
     {
+        static Db()
+        {
+            Run("insert into Wygl_Tenement_CustomerInfo (ID, CustomerName) values (1, '业主甲')\n"
+                + "insert into System_Users (UserID, UserName) values (1, '张三')\n"
+                + "insert into System_Department (DepartmentID, DepartmentName, FixedPersons, FormatType) values (1, '物业部', 5, '1')\n"
+                + "insert into System_ParamValue (ParamTypeID, ParamValue, ParamValueName) values ('10101501', '1', '收款'), ('10101502', '1', '执行中'), "
+                + "('10101502', '2', '已终止'), ('30350002', '1', '按月'), ('101025', '1', '履约保证金'), ('29', '1', '工商银行')");
+        }
+
+        /// <summary>
+        /// 合同的 34 个值，如页面所传
+        /// </summary>
+        public static string ContractValues(string ContractID, string Name, string CatalogID, string Fund)
+        {
+            return ContractID + "§'" + Name + "'§1§null§1§" + CatalogID + "§1§1§1§" + Fund
+                + "§'2026-01-01'§'2026-01-01'§'2026-12-31'§1§'内容'§'备注'§'甲方'§1§100.5§200§300§'2026-01-02'§" + Fund
+                + "§'F1'§1§'2026-01-03'§0§1§'一年'§10§'地址'§'街道'§2§'C1'";
+        }
+
+        /// <summary>
+        /// 添加合同，返回其 ID
+        /// </summary>
+        public static string AddContract(string ContractID, string Name, string CatalogID, string Fund)
+        {
+            new ContractInfo().InsertData(ContractValues(ContractID, Name, CatalogID, Fund), "1");
+            return LastID("Contract_ContractInfo");
+        }
+
+        /// <summary>
+        /// 添加合同目录，返回其 ID
+        /// </summary>
+        public static string AddCatalog(string Name, string ContractIDRule)
+        {
+            new ContractCatalog().add(null, Name, null, "1", ContractIDRule, null);
+            return LastID("Contract_ContractCatalog");
+        }
+
+        /// <summary>
+        /// 添加结算计划，返回其 ID
+        /// </summary>
+        public static string AddPlan(string ContractID, string SquareFund, string Installment)
+        {
+            new ContractSquarePlan().InsertData(ContractID + "§1§1§0.5§" + SquareFund + "§'2026-03-01'§1§'计划'§7§" + Installment, "1");
+            return LastID("Contract_ContractSquarePlan");
+        }
+
+        /// <summary>
+        /// 添加实际结算，返回其 ID
+        /// </summary>
+        public static string AddFact(string ContractID, string PlanID, string SquareFund, string discountFund, string InvoicedAmount)
+        {
+            new ContractSquareFact().InsertData(ContractID + "§" + PlanID + "§1§1§" + SquareFund + "§'2026-03-05'§'B1'§''§1§''§" + discountFund + "§1§" + InvoicedAmount, "1");
+            return LastID("Contract_ContractSquareFact");
+        }
         /// <summary>
         /// 查询行
         /// </summary>

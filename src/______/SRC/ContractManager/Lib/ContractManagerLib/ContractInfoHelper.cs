@@ -483,7 +483,7 @@ namespace ContractManagerLib
 	"end \r\n " +
 "if ( @year = '' and @number <> 0 ) \r\n" +
 "begin " +
-		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring ( ContractID,@begin+8,@number) != '' \r\n" +
+		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring ( ContractID,@begin-8,@number) != '' \r\n" +
 	"end \r\n "
  +  "if ( @yearbegin = 0 ) \r\n" +
 		"\t\tselect @yearbegin = @begin - 8  \r\n" +
@@ -539,7 +539,7 @@ namespace ContractManagerLib
 	"end \r\n " +
 "if ( @year = '' and @number <> 0 ) \r\n" +
 "begin " +
-		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring ( ContractID,@begin+8,@number) != '' \r\n" +
+		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring ( ContractID,@begin-8,@number) != '' \r\n" +
 	"end \r\n "
  +  "if ( @yearbegin = 0 ) \r\n" +
 		"\t\tselect @yearbegin = @begin - 8  \r\n" +
