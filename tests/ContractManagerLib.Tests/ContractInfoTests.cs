@@ -8,16 +8,6 @@ namespace ContractManagerLib.Tests
     {
         ContractInfo info = new ContractInfo();
 
-        static string Row(DataRow dr, params string[] columns)
-        {
-            string text = "";
-            foreach (string column in columns)
-            {
-                text += (text == "" ? "" : "|") + Convert.ToString(dr[column]);
-            }
-            return text;
-        }
-
         [Fact]
         public void QueryPagesThroughContractsWithJoinedNames()
         {
@@ -31,20 +21,20 @@ namespace ContractManagerLib.Tests
             int total;
             DataTable page = list.Query(1, 2, out total);
             Assert.Equal(3, total);
-            Assert.Equal(c + "|" + b, Row(page.Rows[0], "ID") + "|" + Row(page.Rows[1], "ID"));
-            Assert.Equal("业主甲|收款|执行中|张三|物业部|分页目录", Row(page.Rows[0], "CustomerName", "PayDirectionName", "ContractStatusName", "UserName", "departmentname", "ancestorname"));
+            Assert.Equal(c + "|" + b, Db.Text(page.Rows[0], "ID") + "|" + Db.Text(page.Rows[1], "ID"));
+            Assert.Equal("业主甲|收款|执行中|张三|物业部|分页目录", Db.Text(page.Rows[0], "CustomerName", "PayDirectionName", "ContractStatusName", "UserName", "departmentname", "ancestorname"));
             page = list.Query(2, 2, out total);
-            Assert.Equal(a, Row(page.Rows[0], "ID"));
+            Assert.Equal(a, Db.Text(page.Rows[0], "ID"));
             Assert.Equal(1, page.Rows.Count);
         }
 
         [Fact]
         public void InsertDataStoresTheGivenNumber()
         {
-            string id = Db.AddContract("'GIVEN-8'", "给定编号合同", "8", "1234.5");
+            string id = Db.AddContract("'GIVEN-8'", "给定编号合同", "null", "1234.5");
 
             DataRow dr = info.queryContractInfo(" and a.ID = " + id).Rows[0];
-            Assert.Equal("GIVEN-8|给定编号合同|8|1234.5|甲方|地址|C1", Row(dr, "ContractID", "ContractName", "CatalogID", "Fund", "PartyCName", "ProjectAddress", "CellNum"));
+            Assert.Equal("GIVEN-8|给定编号合同||1234.5|甲方|地址|C1", Db.Text(dr, "ContractID", "ContractName", "CatalogID", "Fund", "PartyCName", "ProjectAddress", "CellNum"));
         }
 
         [Fact]
@@ -59,7 +49,7 @@ namespace ContractManagerLib.Tests
             for (int i = 0; i < 5; i++)
             {
                 info.InsertData(Db.ContractValues(rules[i], "规则合同", catalogs[i], "10"), "1", "9" + i);
-                numbers[i] = Row(Db.Rows("select ContractID, RelateID from Contract_ContractInfo where ID = " + Db.LastID("Contract_ContractInfo")).Rows[0], "ContractID", "RelateID");
+                numbers[i] = Db.Text(Db.Rows("select ContractID, RelateID from Contract_ContractInfo where ID = " + Db.LastID("Contract_ContractInfo")).Rows[0], "ContractID", "RelateID");
             }
 
             Assert.Equal(new string[] { "HT" + year + "0001|90", "HT" + year + "0002|91", "HT0001|92", "HT0002|93", "7788|94" }, numbers);
@@ -75,20 +65,20 @@ namespace ContractManagerLib.Tests
             string second = Db.LastID("Contract_ContractInfo");
 
             info.UpdateData(Db.ContractValues("'HT[Number]{4}'", "改后合同", catalog, "88"), first);
-            Assert.Equal("HT0003|改后合同|88", Row(info.queryContractInfo(" and a.ID = " + first).Rows[0], "ContractID", "ContractName", "Fund"));
+            Assert.Equal("HT0003|改后合同|88", Db.Text(info.queryContractInfo(" and a.ID = " + first).Rows[0], "ContractID", "ContractName", "Fund"));
             info.UpdateData(Db.ContractValues("'手写号'", "改后合同", catalog, "99"), first);
-            Assert.Equal("手写号|99", Row(info.queryContractInfo(" and a.ID = " + first).Rows[0], "ContractID", "Fund"));
-            Assert.Equal("HT0002|另一合同|10", Row(info.queryContractInfo(" and a.ID = " + second).Rows[0], "ContractID", "ContractName", "Fund"));
+            Assert.Equal("手写号|99", Db.Text(info.queryContractInfo(" and a.ID = " + first).Rows[0], "ContractID", "Fund"));
+            Assert.Equal("HT0002|另一合同|10", Db.Text(info.queryContractInfo(" and a.ID = " + second).Rows[0], "ContractID", "ContractName", "Fund"));
         }
 
         [Fact]
         public void QueryContractInfoFindsByCondition()
         {
-            string id = Db.AddContract("'Q-11'", "条件合同十一", "11", "500");
+            string id = Db.AddContract("'Q-11'", "条件合同十一", "null", "500");
 
             DataTable dt = info.queryContractInfo(" and a.ContractName = '条件合同十一'");
             Assert.Equal(1, dt.Rows.Count);
-            Assert.Equal(id + "|Q-11|业主甲|收款|按月|执行中|张三|物业部", Row(dt.Rows[0], "ID", "ContractID", "CustomerName", "PayDirectionName", "SquareTypeIDName", "ContractStatusName", "UserName", "departmentname"));
+            Assert.Equal(id + "|Q-11|业主甲|收款|按月|执行中|张三|物业部", Db.Text(dt.Rows[0], "ID", "ContractID", "CustomerName", "PayDirectionName", "SquareTypeIDName", "ContractStatusName", "UserName", "departmentname"));
         }
 
         /// <summary>
@@ -96,7 +86,7 @@ namespace ContractManagerLib.Tests
         /// </summary>
         static string ContractWithPlans()
         {
-            string id = Db.AddContract("'PLAN'", "计划合同", "12", "1000");
+            string id = Db.AddContract("'PLAN'", "计划合同", "null", "1000");
             string first = Db.AddPlan(id, "600", "1");
             string second = Db.AddPlan(id, "400", "2");
             Db.AddFact(id, first, "200", "50", "0");
@@ -111,8 +101,8 @@ namespace ContractManagerLib.Tests
 
             DataTable dt = info.QueryWithPlan(" and a.ID = " + id);
             Assert.Equal(2, dt.Rows.Count);
-            Assert.Equal("600|200|350|200|50", Row(dt.Rows[0], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
-            Assert.Equal("400|450|-50|450|0", Row(dt.Rows[1], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
+            Assert.Equal("600|200|350|200|50", Db.Text(dt.Rows[0], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
+            Assert.Equal("400|450|-50|450|0", Db.Text(dt.Rows[1], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
         }
 
         [Fact]
@@ -120,7 +110,7 @@ namespace ContractManagerLib.Tests
         {
             string id = ContractWithPlans();
 
-            Assert.Equal("1000|650|1000|50|350|50", Row(info.SumFund(" and a.ID = " + id).Rows[0], "sumFund", "sumFactFund", "sumPlanFund", "sumdiscountFund", "sumdebtFund", "sumremindFund"));
+            Assert.Equal("1000|650|1000|50|350|50", Db.Text(info.SumFund(" and a.ID = " + id).Rows[0], "sumFund", "sumFactFund", "sumPlanFund", "sumdiscountFund", "sumdebtFund", "sumremindFund"));
         }
 
         [Fact]
@@ -130,7 +120,7 @@ namespace ContractManagerLib.Tests
 
             DataTable dt = info.getRemindData(" and a.ID = " + id);
             Assert.Equal(1, dt.Rows.Count);
-            Assert.Equal(id + "|350|50", Row(dt.Rows[0], "ContractID", "debtFund", "remindFund"));
+            Assert.Equal(id + "|350|50", Db.Text(dt.Rows[0], "ContractID", "debtFund", "remindFund"));
         }
 
         [Fact]
@@ -147,7 +137,7 @@ namespace ContractManagerLib.Tests
         [Fact]
         public void ExistsContractIDOnlyForAnotherRow()
         {
-            string id = Db.AddContract("'DUP-16'", "重号合同", "16", "1");
+            string id = Db.AddContract("'DUP-16'", "重号合同", "null", "1");
 
             Assert.False(info.ExistsContractID("DUP-16", long.Parse(id)));
             Assert.True(info.ExistsContractID("DUP-16", 0));

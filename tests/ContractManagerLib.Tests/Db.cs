@@ -78,6 +78,27 @@ namespace ContractManagerLib.Tests
         }
 
         /// <summary>
+        /// 一行中各列的值，以 | 相连；不给列名则为第一行的所有列
+        /// </summary>
+        public static string Text(DataRow dr, params string[] columns)
+        {
+            string text = "";
+            for (int i = 0; i < (columns.Length > 0 ? columns.Length : dr.Table.Columns.Count); i++)
+            {
+                text += (i > 0 ? "|" : "") + Convert.ToString(columns.Length > 0 ? dr[columns[i]] : dr[i]);
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// 查询的第一行，以 | 相连
+        /// </summary>
+        public static string Text(string sql)
+        {
+            return Text(Rows(sql).Rows[0]);
+        }
+
+        /// <summary>
         /// 第一行第一列
         /// </summary>
         public static object Value(string sql)
