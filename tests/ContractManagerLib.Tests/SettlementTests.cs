@@ -85,6 +85,18 @@ namespace ContractManagerLib.Tests
         }
 
         [Fact]
+        public void PlanInsertThrowsWhenItsBatchFailsAndRollsBack()
+        {
+            string id = Db.AddContract("'PL-ERR'", "计划合同", "null", "1000");
+
+            Exception ex = Assert.Throws<Exception>(delegate { new ContractSquarePlan().InsertData(id + "§1§1§0.5§600§'2026-03-01'§1§'少一个值'§7", "1"); });
+            Assert.Contains("values", ex.Message);
+            Assert.Equal(0, Db.Rows("select * from Contract_ContractSquarePlan where ContractID = " + id).Rows.Count);
+            Db.AddPlan(id, "600", "1");
+            Assert.Equal("1|600||||", Contract(id));
+        }
+
+        [Fact]
         public void PlanExistSquareFact()
         {
             string id = Db.AddContract("'PL23'", "计划合同", "null", "1000");
