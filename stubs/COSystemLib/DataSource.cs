@@ -92,8 +92,7 @@ namespace COSystemLib
                         CreateProcedureStatement p = procs[proc];
                         foreach (ProcedureParameter pp in p.Parameters)
                         {
-                            b.Types[pp.VariableName.Value] = pp.DataType;
-                            Assign(b, pp.VariableName.Value, pp.Value == null ? null : Eval(b, pp.Value));
+                            Declare(b, pp);
                         }
                         statements = p.StatementList.Statements;
                     }
@@ -179,8 +178,7 @@ namespace COSystemLib
             {
                 foreach (DeclareVariableElement d in ((DeclareVariableStatement)s).Declarations)
                 {
-                    b.Types[d.VariableName.Value] = d.DataType;
-                    Assign(b, d.VariableName.Value, d.Value == null ? null : Eval(b, d.Value));
+                    Declare(b, d);
                 }
             }
             else if (s is SetVariableStatement)
@@ -320,6 +318,15 @@ namespace COSystemLib
                 r.GetValues(values);
                 t.Rows.Add(values);
             }
+        }
+
+        /// <summary>
+        /// 声明变量或存储过程的参数，有默认值则赋值
+        /// </summary>
+        static void Declare(Batch b, DeclareVariableElement d)
+        {
+            b.Types[d.VariableName.Value] = d.DataType;
+            Assign(b, d.VariableName.Value, d.Value == null ? null : Eval(b, d.Value));
         }
 
         /// <summary>
