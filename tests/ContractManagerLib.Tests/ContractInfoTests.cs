@@ -11,7 +11,7 @@ namespace ContractManagerLib.Tests
         [Fact]
         public void QueryPagesThroughContractsWithJoinedNames()
         {
-            string catalog = Db.AddCatalog("分页目录", null);
+            string catalog = Db.AddCatalog("分页目录", null, null);
             string a = Db.AddContract("'P1'", "分页合同A", catalog, "100");
             string b = Db.AddContract("'P2'", "分页合同B", catalog, "100");
             string c = Db.AddContract("'P3'", "分页合同C", catalog, "100");
@@ -41,8 +41,8 @@ namespace ContractManagerLib.Tests
         public void InsertDataNumbersByTheCatalogRule()
         {
             string year = DateTime.Now.Year.ToString();
-            string yearly = Db.AddCatalog("年号目录", "HT[Year][Number]{4}");
-            string plain = Db.AddCatalog("序号目录", "HT[Number]{4}");
+            string yearly = Db.AddCatalog("年号目录", null, "HT[Year][Number]{4}");
+            string plain = Db.AddCatalog("序号目录", null, "HT[Number]{4}");
             string[] numbers = new string[5];
             string[] rules = { "'HT[Year][Number]{4}'", "'HT[Year][Number]{4}'", "'HT[Number]{4}'", "'HT[Number]{4}'", "'7788'" };
             string[] catalogs = { yearly, yearly, plain, plain, plain };
@@ -58,7 +58,7 @@ namespace ContractManagerLib.Tests
         [Fact]
         public void UpdateDataChangesTheRowAndRenumbers()
         {
-            string catalog = Db.AddCatalog("改号目录", "HT[Number]{4}");
+            string catalog = Db.AddCatalog("改号目录", null, "HT[Number]{4}");
             info.InsertData(Db.ContractValues("'HT[Number]{4}'", "改前合同", catalog, "10"), "1", "0");
             string first = Db.LastID("Contract_ContractInfo");
             info.InsertData(Db.ContractValues("'HT[Number]{4}'", "另一合同", catalog, "10"), "1", "0");
@@ -126,7 +126,7 @@ namespace ContractManagerLib.Tests
         [Fact]
         public void GetMaxContractIDGivesGreatestNumberOrToday()
         {
-            string catalog = Db.AddCatalog("最大号目录", null);
+            string catalog = Db.AddCatalog("最大号目录", null, null);
             Db.AddContract("'M0002'", "最大号合同", catalog, "1");
             Db.AddContract("'M0001'", "最大号合同", catalog, "1");
 

@@ -72,11 +72,9 @@ namespace ContractManagerLib.Tests
         [Fact]
         public void ContractCatalogQueryMarksSubCatalogsWithTemplates()
         {
-            ContractCatalog catalog = new ContractCatalog();
-            string root = Db.AddCatalog("模板目录", null);
-            catalog.add(null, "有模板", root, "1", null, null);
-            string named = Db.LastID("Contract_ContractCatalog");
-            catalog.add(null, "无模板", root, "2", null, null);
+            string root = Db.AddCatalog("模板目录", null, null);
+            string named = Db.AddCatalog("有模板", root, null);
+            Db.AddCatalog("无模板", root, null);
             Add("模板35", named);
 
             DataTable dt = template.ContractCatalogQuery(root);

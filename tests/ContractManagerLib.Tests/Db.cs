@@ -43,9 +43,9 @@ namespace ContractManagerLib.Tests
         /// <summary>
         /// 添加合同目录，返回其 ID
         /// </summary>
-        public static string AddCatalog(string Name, string ContractIDRule)
+        public static string AddCatalog(string Name, string ParentID, string ContractIDRule)
         {
-            new ContractCatalog().add(null, Name, null, "1", ContractIDRule, null);
+            new ContractCatalog().add(null, Name, ParentID, "1", ContractIDRule, null);
             return LastID("Contract_ContractCatalog");
         }
 
