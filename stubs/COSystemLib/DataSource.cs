@@ -20,7 +20,6 @@ namespace COSystemLib
     {
         static readonly object locker = new object();
         static SqliteConnection conn;
-        static bool inTran;
         static Dictionary<string, CreateProcedureStatement> procs = new Dictionary<string, CreateProcedureStatement>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
@@ -83,9 +82,13 @@ namespace COSystemLib
                 Batch b = new Batch();
                 b.Set = ds;
                 b.Table = dt;
+                bool begun = false;
                 try
                 {
                     Open();
+                    // 整个批处理是一个保存点：出错时只回滚这个批处理
+                    NonQuery(b, "SAVEPOINT batch");
+                    begun = true;
                     IList<TSqlStatement> statements;
                     if (proc != null)
                     {
@@ -105,14 +108,14 @@ namespace COSystemLib
                         Assign(b, pl.Names[i], pl.Values[i]);
                     }
                     Exec(b, statements);
+                    NonQuery(b, "RELEASE batch");
                     rc.Code = b.Changes;
                 }
                 catch (Exception ex)
                 {
-                    if (inTran)
+                    if (begun)
                     {
-                        Command(b, "ROLLBACK").ExecuteNonQuery();
-                        inTran = false;
+                        NonQuery(b, "ROLLBACK");
                     }
                     rc.Code = -1;
                     rc.Message = ex.Message;
@@ -132,6 +135,8 @@ namespace COSystemLib
                 return;
             }
             SqliteFunction.RegisterFunction(typeof(TSqlAdd));
+            SqliteFunction.RegisterFunction(typeof(TSqlSubtract));
+            SqliteFunction.RegisterFunction(typeof(TSqlSum));
             SqliteFunction.RegisterFunction(typeof(TSqlConvert));
             SqliteFunction.RegisterFunction(typeof(TSqlCharIndex));
             SqliteFunction.RegisterFunction(typeof(TSqlGetDate));
@@ -211,8 +216,7 @@ namespace COSystemLib
             }
             else if (s is BeginTransactionStatement || s is CommitTransactionStatement || s is RollbackTransactionStatement)
             {
-                inTran = s is BeginTransactionStatement;
-                Command(b, inTran ? "BEGIN" : s is CommitTransactionStatement ? "COMMIT" : "ROLLBACK").ExecuteNonQuery();
+                NonQuery(b, s is BeginTransactionStatement ? "SAVEPOINT tran" : s is CommitTransactionStatement ? "RELEASE tran" : "ROLLBACK TO tran; RELEASE tran");
             }
             else if (s is CreateProcedureStatement)
             {
@@ -224,10 +228,11 @@ namespace COSystemLib
                 string columns = "";
                 foreach (ColumnDefinition c in ct.Definition.ColumnDefinitions)
                 {
-                    columns += (columns == "" ? "" : ", ") + "[" + c.ColumnIdentifier.Value + "] "
-                        + (c.IdentityOptions != null ? "INTEGER PRIMARY KEY" : Affinity(c.DataType));
+                    // 标识值不重复使用；文本比较不分大小写，如 SQL Server 的 Chinese_PRC_CI_AS
+                    string type = c.IdentityOptions != null ? "INTEGER PRIMARY KEY AUTOINCREMENT" : Affinity(c.DataType);
+                    columns += (columns == "" ? "" : ", ") + "[" + c.ColumnIdentifier.Value + "] " + type + (type == "TEXT" ? " COLLATE NOCASE" : "");
                 }
-                Command(b, "CREATE TABLE [" + ct.SchemaObjectName.BaseIdentifier.Value + "] (" + columns + ")").ExecuteNonQuery();
+                NonQuery(b, "CREATE TABLE [" + ct.SchemaObjectName.BaseIdentifier.Value + "] (" + columns + ")");
             }
             else if (s is SelectStatement && IsAssignment((SelectStatement)s))
             {
@@ -235,23 +240,17 @@ namespace COSystemLib
             }
             else if (s is SelectStatement)
             {
-                using (SqliteDataReader r = Command(b, Sql(s)).ExecuteReader())
+                DataTable t = b.Table;
+                b.Table = null;
+                if (t == null && b.Set != null)
                 {
-                    DataTable t = b.Table;
-                    b.Table = null;
-                    if (t == null && b.Set != null)
-                    {
-                        t = b.Set.Tables.Add();
-                    }
-                    if (t != null)
-                    {
-                        Fill(t, r);
-                    }
+                    t = b.Set.Tables.Add();
                 }
+                Select(b, Sql(s), t ?? new DataTable());
             }
             else
             {
-                int n = Command(b, Sql(s)).ExecuteNonQuery();
+                int n = NonQuery(b, Sql(s));
                 if (s is InsertStatement || s is UpdateStatement || s is DeleteStatement)
                 {
                     b.Changes += n;
@@ -282,10 +281,7 @@ namespace COSystemLib
             DataTable t = new DataTable();
             try
             {
-                using (SqliteDataReader r = Command(b, Sql(s)).ExecuteReader())
-                {
-                    Fill(t, r);
-                }
+                Select(b, Sql(s), t);
             }
             finally
             {
@@ -298,6 +294,48 @@ namespace COSystemLib
             for (int i = 0; t.Rows.Count > 0 && i < saved.Count; i++)
             {
                 Assign(b, ((SelectSetVariable)saved[i]).Variable.Name, t.Rows[t.Rows.Count - 1][i]);
+            }
+        }
+
+        /// <summary>
+        /// 查询，行放入 t
+        /// </summary>
+        static void Select(Batch b, string sql, DataTable t)
+        {
+            using (SqliteCommand cmd = Command(b, sql))
+            {
+                using (SqliteDataReader r = cmd.ExecuteReader())
+                {
+                    Fill(t, r);
+                }
+            }
+            Check();
+        }
+
+        /// <summary>
+        /// 执行，返回改动的行数
+        /// </summary>
+        static int NonQuery(Batch b, string sql)
+        {
+            int n;
+            using (SqliteCommand cmd = Command(b, sql))
+            {
+                n = cmd.ExecuteNonQuery();
+            }
+            Check();
+            return n;
+        }
+
+        /// <summary>
+        /// 函数在语句中记下的错误，语句执行完后抛出
+        /// </summary>
+        static void Check()
+        {
+            Exception ex = TSqlFunction.Error;
+            TSqlFunction.Error = null;
+            if (ex != null)
+            {
+                throw ex;
             }
         }
 
@@ -346,7 +384,7 @@ namespace COSystemLib
             }
             else if (affinity == "NUMERIC")
             {
-                value = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                value = (double)TSqlFunction.Number(value);
             }
             else if (affinity == "TEXT")
             {
@@ -371,12 +409,22 @@ namespace COSystemLib
 
         static object Eval(Batch b, ScalarExpression e)
         {
-            return Command(b, "SELECT " + Script(e)).ExecuteScalar();
+            return Scalar(b, "SELECT " + Script(e));
         }
 
         static bool Test(Batch b, BooleanExpression e)
         {
-            return Convert.ToInt64(Command(b, "SELECT CASE WHEN " + Script(e) + " THEN 1 ELSE 0 END").ExecuteScalar()) == 1;
+            return Convert.ToInt64(Scalar(b, "SELECT CASE WHEN " + Script(e) + " THEN 1 ELSE 0 END")) == 1;
+        }
+
+        /// <summary>
+        /// 第一行第一列
+        /// </summary>
+        static object Scalar(Batch b, string sql)
+        {
+            DataTable t = new DataTable();
+            Select(b, sql, t);
+            return t.Rows[0][0];
         }
 
         /// <summary>
@@ -463,6 +511,14 @@ namespace COSystemLib
             else if (f is BinaryExpression && ((BinaryExpression)f).BinaryExpressionType == BinaryExpressionType.Add)
             {
                 return Call("TSQL_ADD", ((BinaryExpression)f).FirstExpression, ((BinaryExpression)f).SecondExpression);
+            }
+            else if (f is BinaryExpression && ((BinaryExpression)f).BinaryExpressionType == BinaryExpressionType.Subtract)
+            {
+                return Call("TSQL_SUBTRACT", ((BinaryExpression)f).FirstExpression, ((BinaryExpression)f).SecondExpression);
+            }
+            else if (f is FunctionCall && ((FunctionCall)f).FunctionName.Value.ToUpper() == "SUM")
+            {
+                ((FunctionCall)f).FunctionName.Value = "TSQL_SUM";
             }
             else if (f is ConvertCall)
             {

@@ -82,15 +82,15 @@ namespace ContractManagerLib.Tests
         }
 
         /// <summary>
-        /// 合同 1000：计划一 600 结算 200 折让 50（部分结算），计划二 400 结算 450（超付 50）
+        /// 合同 1000：计划一 600 结算 200.20 折让 50.40（部分结算），计划二 400 结算 450.40（超付 50.40）
         /// </summary>
         static string ContractWithPlans()
         {
             string id = Db.AddContract("'PLAN'", "计划合同", "null", "1000");
             string first = Db.AddPlan(id, "600", "1");
             string second = Db.AddPlan(id, "400", "2");
-            Db.AddFact(id, first, "200", "50", "0");
-            Db.AddFact(id, second, "450", "0", "0");
+            Db.AddFact(id, first, "200.20", "50.40", "0");
+            Db.AddFact(id, second, "450.40", "0", "0");
             return id;
         }
 
@@ -101,8 +101,8 @@ namespace ContractManagerLib.Tests
 
             DataTable dt = info.QueryWithPlan(" and a.ID = " + id);
             Assert.Equal(2, dt.Rows.Count);
-            Assert.Equal("600|200|350|200|50", Db.Text(dt.Rows[0], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
-            Assert.Equal("400|450|-50|450|0", Db.Text(dt.Rows[1], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
+            Assert.Equal("600|200.2|349.4|200.2|50.4", Db.Text(dt.Rows[0], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
+            Assert.Equal("400|450.4|-50.4|450.4|0", Db.Text(dt.Rows[1], "squareFund", "SubFactFund", "RemainFund", "squareFactFund", "FactDiscountFund"));
         }
 
         [Fact]
@@ -110,7 +110,7 @@ namespace ContractManagerLib.Tests
         {
             string id = ContractWithPlans();
 
-            Assert.Equal("1000|650|1000|50|350|50", Db.Text(info.SumFund(" and a.ID = " + id).Rows[0], "sumFund", "sumFactFund", "sumPlanFund", "sumdiscountFund", "sumdebtFund", "sumremindFund"));
+            Assert.Equal("1000|650.6|1000|50.4|349.4|50.4", Db.Text(info.SumFund(" and a.ID = " + id).Rows[0], "sumFund", "sumFactFund", "sumPlanFund", "sumdiscountFund", "sumdebtFund", "sumremindFund"));
         }
 
         [Fact]
@@ -120,7 +120,7 @@ namespace ContractManagerLib.Tests
 
             DataTable dt = info.getRemindData(" and a.ID = " + id);
             Assert.Equal(1, dt.Rows.Count);
-            Assert.Equal(id + "|350|50", Db.Text(dt.Rows[0], "ContractID", "debtFund", "remindFund"));
+            Assert.Equal(id + "|349.4|50.4", Db.Text(dt.Rows[0], "ContractID", "debtFund", "remindFund"));
         }
 
         [Fact]
@@ -141,6 +141,7 @@ namespace ContractManagerLib.Tests
 
             Assert.False(info.ExistsContractID("DUP-16", long.Parse(id)));
             Assert.True(info.ExistsContractID("DUP-16", 0));
+            Assert.True(info.ExistsContractID("dup-16", 0));
             Assert.False(info.ExistsContractID("NONE-16", 0));
         }
     }

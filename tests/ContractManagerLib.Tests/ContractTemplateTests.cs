@@ -73,14 +73,18 @@ namespace ContractManagerLib.Tests
         public void ContractCatalogQueryMarksSubCatalogsWithTemplates()
         {
             string root = Db.AddCatalog("模板目录", null, null);
-            string named = Db.AddCatalog("有模板", root, null);
             Db.AddCatalog("无模板", root, null);
+            string named = Db.AddCatalog("有模板", root, null);
             Add("模板35", named);
 
             DataTable dt = template.ContractCatalogQuery(root);
             Assert.Equal(2, dt.Rows.Count);
-            Assert.Equal("有模板|1", Db.Text(dt.Rows[0], "Name", "HasChild"));
-            Assert.Equal("无模板|0", Db.Text(dt.Rows[1], "Name", "HasChild"));
+            Assert.Equal("无模板|0", Db.Text(dt.Rows[0], "Name", "HasChild"));
+            Assert.Equal("有模板|1", Db.Text(dt.Rows[1], "Name", "HasChild"));
+
+            new ContractCatalog().delete(long.Parse(named));
+            Db.AddCatalog("新目录", root, null);
+            Assert.Equal("新目录|0", Db.Text(template.ContractCatalogQuery(root).Rows[1], "Name", "HasChild"));
         }
     }
 }

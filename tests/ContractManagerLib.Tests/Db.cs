@@ -78,14 +78,15 @@ namespace ContractManagerLib.Tests
         }
 
         /// <summary>
-        /// 一行中各列的值，以 | 相连；不给列名则为第一行的所有列
+        /// 一行中各列的值，以 | 相连，浮点数不舍入；不给列名则为第一行的所有列
         /// </summary>
         public static string Text(DataRow dr, params string[] columns)
         {
             string text = "";
             for (int i = 0; i < (columns.Length > 0 ? columns.Length : dr.Table.Columns.Count); i++)
             {
-                text += (i > 0 ? "|" : "") + Convert.ToString(columns.Length > 0 ? dr[columns[i]] : dr[i]);
+                object value = columns.Length > 0 ? dr[columns[i]] : dr[i];
+                text += (i > 0 ? "|" : "") + (value is double ? ((double)value).ToString("R") : Convert.ToString(value));
             }
             return text;
         }

@@ -26,7 +26,7 @@ namespace ContractManagerLib.Tests
 
         string AddOut(string ContractID)
         {
-            Assert.Equal(1, depositOut.Insert(Values("ContractID", ContractID, "DepositKind", "1", "TransferBank", "1", "TransferAmounts", "1000", "HandlerUserID", "1"), "").Code);
+            Assert.Equal(1, depositOut.Insert(Values("ContractID", ContractID, "DepositKind", "1", "TransferBank", "1", "TransferAmounts", "1000.30", "HandlerUserID", "1"), "").Code);
             return Db.LastID("Contract_ContractDepositOut");
         }
 
@@ -93,9 +93,9 @@ namespace ContractManagerLib.Tests
         {
             string contract = Db.AddContract("'DB30'", "保证金合同", "null", "5000");
             string id = AddOut(contract);
-            string first = AddBack(contract, id, "600");
-            string second = AddBack(contract, id, "400");
-            string[] steps = { first, "1", "600|1|部分回收", second, "1", "1000|2|全部回收", second, "0", "600|1|部分回收", first, "0", "0|0|未回收" };
+            string first = AddBack(contract, id, "300.10");
+            string second = AddBack(contract, id, "700.20");
+            string[] steps = { first, "1", "300.1|1|部分回收", second, "1", "1000.3|2|全部回收", first, "0", "700.2|1|部分回收", second, "0", "0|0|未回收" };
 
             for (int i = 0; i < steps.Length; i += 3)
             {

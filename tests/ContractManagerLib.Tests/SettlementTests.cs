@@ -89,8 +89,7 @@ namespace ContractManagerLib.Tests
         {
             string id = Db.AddContract("'PL-ERR'", "计划合同", "null", "1000");
 
-            Exception ex = Assert.Throws<Exception>(delegate { new ContractSquarePlan().InsertData(id + "§1§1§0.5§600§'2026-03-01'§1§'少一个值'§7", "1"); });
-            Assert.Contains("values", ex.Message);
+            Assert.Throws<Exception>(delegate { new ContractSquarePlan().InsertData(id + "§1§1§0.5§'六百'§'2026-03-01'§1§'金额非数字'§7§1", "1"); });
             Assert.Equal(0, Db.Rows("select * from Contract_ContractSquarePlan where ContractID = " + id).Rows.Count);
             Db.AddPlan(id, "600", "1");
             Assert.Equal("1|600||||", Contract(id));
@@ -130,7 +129,7 @@ namespace ContractManagerLib.Tests
             string id = Db.AddContract("'FA25'", "结算合同", "null", "500");
             string plan = Db.AddPlan(id, "500", "1");
 
-            string first = Db.AddFact(id, plan, "300", "0", "300");
+            string first = Db.AddFact(id, plan, "300", "''", "300");
             Assert.Equal("1|500|300|0|300|0", Contract(id));
             Assert.Equal("500|300|0|300|0", Plan(plan));
             Assert.Equal("NULL", Db.Text("select isnull(BillDate, 'NULL') from Contract_ContractSquareFact where ID = " + first));
