@@ -43,16 +43,17 @@ namespace ContractManagerLib.Tests
             string year = DateTime.Now.Year.ToString();
             string yearly = Db.AddCatalog("年号目录", null, "HT[Year][Number]{4}");
             string plain = Db.AddCatalog("序号目录", null, "HT[Number]{4}");
-            string[] numbers = new string[5];
-            string[] rules = { "'HT[Year][Number]{4}'", "'HT[Year][Number]{4}'", "'HT[Number]{4}'", "'HT[Number]{4}'", "'7788'" };
-            string[] catalogs = { yearly, yearly, plain, plain, plain };
-            for (int i = 0; i < 5; i++)
+            string suffix = Db.AddCatalog("后缀目录", null, "HT[Number]{3}-WY");
+            string[] numbers = new string[7];
+            string[] rules = { "'HT[Year][Number]{4}'", "'HT[Year][Number]{4}'", "'HT[Number]{4}'", "'HT[Number]{4}'", "'7788'", "'HT[Number]{3}-WY'", "'HT[Number]{3}-WY'" };
+            string[] catalogs = { yearly, yearly, plain, plain, plain, suffix, suffix };
+            for (int i = 0; i < 7; i++)
             {
                 info.InsertData(Db.ContractValues(rules[i], "规则合同", catalogs[i], "10"), "1", "9" + i);
                 numbers[i] = Db.Text(Db.Rows("select ContractID, RelateID from Contract_ContractInfo where ID = " + Db.LastID("Contract_ContractInfo")).Rows[0], "ContractID", "RelateID");
             }
 
-            Assert.Equal(new string[] { "HT" + year + "0001|90", "HT" + year + "0002|91", "HT0001|92", "HT0002|93", "7788|94" }, numbers);
+            Assert.Equal(new string[] { "HT" + year + "0001|90", "HT" + year + "0002|91", "HT0001|92", "HT0002|93", "7788|94", "HT001-WY|95", "HT002-WY|96" }, numbers);
         }
 
         [Fact]

@@ -489,7 +489,7 @@ namespace ContractManagerLib
 		"\t\tselect @yearbegin = @begin - 8  \r\n" +
 	"else \r\n" +
 		"\t\tselect @yearbegin = @yearbegin \r\n " +
- " select @ContractID = replace(@ContractID,substring(@ContractID,@yearbegin,@end),@year + substring(convert(varchar(50),power(10,@number) + @MaxID),2,50)) \r\n";
+ " select @ContractID = replace(@ContractID,substring(@ContractID,@yearbegin,@end-@yearbegin+1),@year + substring(convert(varchar(50),power(10,@number) + @MaxID),2,50)) \r\n";
             }
 
             Sql += "insert into Contract_ContractInfo (ContractID, ContractName, CustomerID,SupplierID, DepartmentID,CatalogID  ," +
@@ -545,7 +545,7 @@ namespace ContractManagerLib
 		"\t\tselect @yearbegin = @begin - 8  \r\n" +
 	"else \r\n" +
 		"\t\tselect @yearbegin = @yearbegin \r\n " +
- " select @ContractID = replace(@ContractID,substring(@ContractID,@yearbegin,@end),@year + substring(convert(varchar(50),power(10,@number) + @MaxID),2,50)) \r\n";
+ " select @ContractID = replace(@ContractID,substring(@ContractID,@yearbegin,@end-@yearbegin+1),@year + substring(convert(varchar(50),power(10,@number) + @MaxID),2,50)) \r\n";
             }
             Sql += " update Contract_ContractInfo set " +
                 " ContractID = @ContractID ," +
