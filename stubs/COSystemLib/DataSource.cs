@@ -508,13 +508,10 @@ namespace COSystemLib
             {
                 ((FunctionCall)f).FunctionName.Value = "IFNULL";
             }
-            else if (f is BinaryExpression && ((BinaryExpression)f).BinaryExpressionType == BinaryExpressionType.Add)
+            else if (f is BinaryExpression && (((BinaryExpression)f).BinaryExpressionType == BinaryExpressionType.Add || ((BinaryExpression)f).BinaryExpressionType == BinaryExpressionType.Subtract))
             {
-                return Call("TSQL_ADD", ((BinaryExpression)f).FirstExpression, ((BinaryExpression)f).SecondExpression);
-            }
-            else if (f is BinaryExpression && ((BinaryExpression)f).BinaryExpressionType == BinaryExpressionType.Subtract)
-            {
-                return Call("TSQL_SUBTRACT", ((BinaryExpression)f).FirstExpression, ((BinaryExpression)f).SecondExpression);
+                BinaryExpression e = (BinaryExpression)f;
+                return Call(e.BinaryExpressionType == BinaryExpressionType.Add ? "TSQL_ADD" : "TSQL_SUBTRACT", e.FirstExpression, e.SecondExpression);
             }
             else if (f is FunctionCall && ((FunctionCall)f).FunctionName.Value.ToUpper() == "SUM")
             {
