@@ -104,7 +104,7 @@ namespace ContractManagerLib
 
             for (int i = 0; i < ParamValueArr.Length; i++)
             {
-                StrSql1 = StrSql1 + ParamValueArr[i] + ",";
+                StrSql1 = StrSql1 + "@p" + i + ",";
             }
 
 
@@ -115,15 +115,15 @@ namespace ContractManagerLib
             StrSql = StrSql + " begin tran  \r\n" +
                              " insert into Contract_ContractChanging (ContractID, PreContractStatus,ContractStatus ,ChangingReason , Reason ,OperatorDate,DealUserID ,Remark  )  " +
                              " values (" + StrSql1 + ")\r\n " +
-                             " if ( @@error != 0 ) \r\n rollback \r\n" +
-                             " update Contract_ContractInfo set ContractStatus = " + ParamValueArr[2].ToString() + " where ID = " + ParamValueArr[0].ToString() + "\r\n " +
-                             " if ( @@error != 0 ) \r\n rollback \r\n" +
+                             " if ( @@error != 0 ) \r\n begin rollback return end \r\n" +
+                             " update Contract_ContractInfo set ContractStatus = @p2 where ID = @p0\r\n " +
+                             " if ( @@error != 0 ) \r\n begin rollback return end \r\n" +
                              " commit tran ";
 
 
 
 
-            ReturnCode rc = DataSource.Execute(StrSql, null);
+            ReturnCode rc = DataSource.Execute(StrSql, ParamValueHelper.ToParameterList(ParamValueArr));
 
             if (rc.Code < 0)
             {
@@ -150,22 +150,22 @@ namespace ContractManagerLib
 
 
             StrSql = StrSql + " begin tran  \r\n" +
-                             " update Contract_ContractChanging set  ContractStatus = " + ParamValueArr[2] + ", "
-                                                                    + "ChangingReason = " + ParamValueArr[3] + ", "
-                                                                    + "Reason = " + ParamValueArr[4] + ", "
-                                                                    + "OperatorDate = " + ParamValueArr[5] + ", "
-                                                                    + "DealUserID = " + ParamValueArr[6] + ", "
-                                                                    + "Remark = " + ParamValueArr[7] + " "
+                             " update Contract_ContractChanging set  ContractStatus = @p2, "
+                                                                    + "ChangingReason = @p3, "
+                                                                    + "Reason = @p4, "
+                                                                    + "OperatorDate = @p5, "
+                                                                    + "DealUserID = @p6, "
+                                                                    + "Remark = @p7 "
                                                                     + "from Contract_ContractChanging " 
                                                                     + " where ID = '" + (RowID ?? "").Replace("'", "''") + "'\r\n " 
-                             + " if ( @@error != 0 ) \r\n rollback \r\n" 
-                             + " update Contract_ContractInfo set ContractStatus = " + ParamValueArr[2].ToString() + " where ID = " + ParamValueArr[0].ToString() + "\r\n "
-                             + " if ( @@error != 0 ) \r\n rollback \r\n" 
+                             + " if ( @@error != 0 ) \r\n begin rollback return end \r\n" 
+                             + " update Contract_ContractInfo set ContractStatus = @p2 where ID = @p0\r\n "
+                             + " if ( @@error != 0 ) \r\n begin rollback return end \r\n" 
                              + " commit tran ";
 
 
 
-            ReturnCode rc = DataSource.Execute(StrSql, null);
+            ReturnCode rc = DataSource.Execute(StrSql, ParamValueHelper.ToParameterList(ParamValueArr));
 
             if (rc.Code < 0)
             {

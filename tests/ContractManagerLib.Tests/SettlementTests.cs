@@ -152,6 +152,13 @@ namespace ContractManagerLib.Tests
             Assert.Equal("1|500|450|50|350|1", Contract(id));
             Assert.Equal("500|450|50|350|1", Plan(plan));
             Assert.Equal("350|50|NULL|B3", Db.Text("select SquareFund, discountFund, isnull(BillDate, 'NULL'), BillNo from Contract_ContractSquareFact where ID = " + fact));
+
+            // 改到另一个计划：原计划减去，新计划加上
+            string other = Db.AddPlan(id, "350", "2");
+            new ContractSquareFact().UpdateData(id + "§" + other + "§1§1§350§'2026-03-06'§'B3'§''§1§'改'§50§1§250", fact);
+            Assert.Equal("1|850|450|50|350|1", Contract(id));
+            Assert.Equal("500|100|0|100|0", Plan(plan));
+            Assert.Equal("350|350|50|250|1", Plan(other));
         }
     }
 }

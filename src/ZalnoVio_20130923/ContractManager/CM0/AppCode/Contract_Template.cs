@@ -81,10 +81,12 @@ namespace ContractManagerLib
         public DataTable GetDepartMentColumnValue(string DepartmentID)
         {
             string Sql = "";
-            Sql = "select * from System_Department WITH (NOLOCK) where DepartmentID =" + DepartmentID;
-            DataSet ds = new DataSet();
-            DataSource.Query(Sql, ds);
-            return ds.Tables[0];
+            Sql = "select * from System_Department WITH (NOLOCK) where DepartmentID = @DepartmentID";
+            ParameterList lst = new ParameterList();
+            lst.addParameter("@DepartmentID", SqlDbType.VarChar, 100, DepartmentID);
+            DataTable dt = new DataTable();
+            DataSource.Query(Sql, lst, dt);
+            return dt;
         }
         /// <summary>
         /// 查询二级合同类型
@@ -94,9 +96,11 @@ namespace ContractManagerLib
         public DataTable ContractCatalogQuery(string ParentID)
         {
             string Sql = "select *,case when Exists(Select Top 1 1 From OA_Contract_Template B WITH(NOLOCK) Where B.ContractCategoryID=A.ID) then 1 else 0 end as HasChild " 
-                + "  from Contract_ContractCatalog A where ParentID=" + ParentID ;
+                + "  from Contract_ContractCatalog A where ParentID=@ParentID";
+            ParameterList lst = new ParameterList();
+            lst.addParameter("@ParentID", SqlDbType.VarChar, 100, ParentID);
             DataTable dt= new DataTable();
-            DataSource.Query(Sql,null,dt);
+            DataSource.Query(Sql,lst,dt);
             return dt;
         }
     }

@@ -1,6 +1,7 @@
 //合同---概算实施类
 
 using System;
+using System.Data;
 using System.Data.SqlClient;
 using System.Collections;
 using COSystemLib;
@@ -121,21 +122,21 @@ namespace ContractManagerLib
                 if (i ==  7 && arryTemp[i].ToString().Replace(" ","") == "''")
                     tempStr += "null,";
                 else
-                    tempStr = tempStr  + arryTemp[i] + ",";
+                    tempStr = tempStr  + "@p" + i + ",";
             }
             tempStr = tempStr.TrimEnd(new char[]{','});
 
             mySql = mySql + " begin tran  \r\ninsert into Contract_ContractSquareFact (ContractID, SquarePlanID,SquareKind ,SquareTypeID , SquareFund ,SquareDate ,BillNo,BillDate,DealUserID ,Remark,discountFund,ReceivedBank,InvoicedAmount  )  values ("
     + tempStr
-    + ")\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set FactFund = isnull(FactFund,0.00) + " +  arryTemp[4].ToString() + ",discountFund=isnull(discountFund,0.00)+" + arryTemp[10].ToString() + " where ID = " + arryTemp[0].ToString()
-    + "\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set IsSquare = case when (FactFund+discountFund) >= Fund then  1 else  0 end  where ID = " + arryTemp[0].ToString()
-    + "\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractSquarePlan  set FactFund = isnull(FactFund,0.00) + " + arryTemp[4].ToString() + ",discountFund=isnull(discountFund,0.00)+" + arryTemp[10].ToString() + " where ID =  " + arryTemp[1].ToString()
-    + "\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractSquarePlan  set IsSquare = case when (FactFund+discountFund) >= SquareFund then  1 else  0 end  where ID =  " + arryTemp[1].ToString()
-    + "\r\n if ( @@error != 0 ) \r\n rollback \r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set InvoicedAmount = isnull(InvoicedAmount,0.00) + " + arryTemp[12].ToString() + " where ID = " + arryTemp[0].ToString()
-    + "\r\n if ( @@error != 0 ) \r\n rollback \r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00) + " + arryTemp[12].ToString() + " where ID =  " + arryTemp[1].ToString()
-    + "\r\n if ( @@error != 0 ) \r\n rollback \r\n commit tran ";
+    + ")\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set FactFund = isnull(FactFund,0.00) + @p4,discountFund=isnull(discountFund,0.00)+@p10 where ID = @p0"
+    + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set IsSquare = case when (FactFund+discountFund) >= Fund then  1 else  0 end  where ID = @p0"
+    + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set FactFund = isnull(FactFund,0.00) + @p4,discountFund=isnull(discountFund,0.00)+@p10 where ID =  @p1"
+    + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set IsSquare = case when (FactFund+discountFund) >= SquareFund then  1 else  0 end  where ID =  @p1"
+    + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set InvoicedAmount = isnull(InvoicedAmount,0.00) + @p12 where ID = @p0"
+    + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00) + @p12 where ID =  @p1"
+    + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
       
-            ReturnCode rc = COSystemLib.DataSource.Execute(mySql,null);
+            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, ParamValueHelper.ToParameterList(arryTemp));
             if (rc.Code < 0)
             {
                 throw new Exception(rc.Summary);
@@ -157,30 +158,33 @@ namespace ContractManagerLib
 
             string[] arryTemp = ParamValue.Split(new char[] { '§' });
 
-            mySql = mySql + " declare @orgSquareFund money,@orgdiscountFund money,@orgInvoicedAmount money select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00) from Contract_ContractSquareFact where ID = " + RowID +
+            mySql = mySql + " declare @orgSquareFund money,@orgdiscountFund money,@orgInvoicedAmount money,@orgSquarePlanID int select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00), @orgSquarePlanID=SquarePlanID from Contract_ContractSquareFact where ID = @RowID" +
 "\r\n begin tran  \r\n update Contract_ContractSquareFact set " +
-@" SquarePlanID = " + arryTemp[1] +
-@", SquareKind = " + arryTemp[2] +
-@", SquareTypeID = " + arryTemp[3] +
-@", SquareFund = " + arryTemp[4] +
-@", SquareDate = " + arryTemp[5] +
-@", BillNo = " + arryTemp[6] +
-@", BillDate = " + ((arryTemp[7].ToString().Replace(" ","") == "''")?" null ":arryTemp[7]) +
-@", DealUserID = " + arryTemp[8] +
-@", Remark = " + arryTemp[9] +
-@", discountFund = " + arryTemp[10] +
-@", ReceivedBank = " + arryTemp[11] +
-@", InvoicedAmount = " + arryTemp[12] +
-@" from Contract_ContractSquareFact  where ID = " + RowID +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set FactFund = isnull(FactFund,0.00) -@orgSquareFund + " + arryTemp[4].ToString() + ",discountFund=isnull(discountFund,0.00)-@orgdiscountFund+" + arryTemp[10].ToString() + " where ID = " + arryTemp[0].ToString() +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set IsSquare = case when (FactFund+discountFund) >= Fund then  1 else  0 end  where ID = " + arryTemp[0].ToString() +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractSquarePlan set FactFund = isnull(FactFund,0.00) -@orgSquareFund + " + arryTemp[4].ToString() + ",discountFund=isnull(discountFund,0.00)-@orgdiscountFund+" + arryTemp[10].ToString() + " where ID = " + arryTemp[1] +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractSquarePlan  set IsSquare = case when (FactFund+discountFund) >= SquareFund then  1 else  0 end  where ID =  " + arryTemp[1].ToString() +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set InvoicedAmount = isnull(InvoicedAmount,0.00) -@orgInvoicedAmount + " + arryTemp[12].ToString() + " where ID = " + arryTemp[0].ToString() +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00)  -@orgInvoicedAmount + " + arryTemp[12].ToString() + " where ID =  " + arryTemp[1].ToString() +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n commit tran ";
+@" SquarePlanID = @p1" +
+@", SquareKind = @p2" +
+@", SquareTypeID = @p3" +
+@", SquareFund = @p4" +
+@", SquareDate = @p5" +
+@", BillNo = @p6" +
+@", BillDate = " + ((arryTemp[7].ToString().Replace(" ","") == "''")?" null ":"@p7") +
+@", DealUserID = @p8" +
+@", Remark = @p9" +
+@", discountFund = @p10" +
+@", ReceivedBank = @p11" +
+@", InvoicedAmount = @p12" +
+@" from Contract_ContractSquareFact  where ID = @RowID" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set FactFund = isnull(FactFund,0.00) -@orgSquareFund + @p4,discountFund=isnull(discountFund,0.00)-@orgdiscountFund+@p10 where ID = @p0" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set IsSquare = case when (FactFund+discountFund) >= Fund then  1 else  0 end  where ID = @p0" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan set FactFund = isnull(FactFund,0.00) -@orgSquareFund,discountFund=isnull(discountFund,0.00)-@orgdiscountFund,InvoicedAmount = isnull(InvoicedAmount,0.00) -@orgInvoicedAmount where ID = @orgSquarePlanID" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan set FactFund = isnull(FactFund,0.00) + @p4,discountFund=isnull(discountFund,0.00)+@p10 where ID = @p1" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set IsSquare = case when (FactFund+discountFund) >= SquareFund then  1 else  0 end  where ID in (@p1, @orgSquarePlanID)" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set InvoicedAmount = isnull(InvoicedAmount,0.00) -@orgInvoicedAmount + @p12 where ID = @p0" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00) + @p12 where ID =  @p1" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
 
-            ReturnCode rc = COSystemLib.DataSource.Execute(mySql,null);
+            ParameterList lst = ParamValueHelper.ToParameterList(arryTemp);
+            lst.addParameter("@RowID", SqlDbType.VarChar, 100, RowID);
+            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, lst);
             if (rc.Code < 0)
             {
                 throw new Exception(rc.Summary);

@@ -119,16 +119,16 @@ namespace ContractManagerLib
             string[] arryTemp = ParamValue.Split(new char[]{'§'});
             for(int i = 0 ; i < arryTemp.Length ; i++)
             {
-                tempStr = tempStr  + arryTemp[i] + ",";
+                tempStr = tempStr  + "@p" + i + ",";
             }
             tempStr = tempStr.TrimEnd(new char[]{','});
 
             mySql = mySql + " begin tran  \r\ninsert into Contract_ContractSquarePlan (ContractID, SquareKind ,SquareTypeID ,SquareRate, SquareFund ,SquareDate ,DealUserID ,Remark ,RemindAdvanceDays,Installment )  values ("
     + tempStr
-    + ")\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set PlanFund = isnull(PlanFund,0.00) + " +  arryTemp[4].ToString() + " where ID = " + arryTemp[0].ToString()
-    + "\r\n if ( @@error != 0 ) \r\n rollback \r\n commit tran ";
+    + ")\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set PlanFund = isnull(PlanFund,0.00) + @p4 where ID = @p0"
+    + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
 
-            ReturnCode rc = COSystemLib.DataSource.Execute(mySql,null);
+            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, ParamValueHelper.ToParameterList(arryTemp));
             if (rc.Code < 0)
             {
                 throw new Exception(rc.Summary);
@@ -150,22 +150,24 @@ namespace ContractManagerLib
 
             string[] arryTemp = ParamValue.Split(new char[] { '§' });
 
-            mySql = mySql + " declare @orgSquareFund money select @orgSquareFund = isnull(SquareFund,0.00) from Contract_ContractSquarePlan where ID = " +  RowID +
+            mySql = mySql + " declare @orgSquareFund money select @orgSquareFund = isnull(SquareFund,0.00) from Contract_ContractSquarePlan where ID = @RowID" +
 "\r\n begin tran  \r\nupdate Contract_ContractSquarePlan set " +
-@" SquareTypeID = " + arryTemp[2] +
-@",SquareKind = " + arryTemp[1] +
-@", SquareRate = " + arryTemp[3] +
-@", SquareFund = " + arryTemp[4] +
-@", SquareDate = " + arryTemp[5] +
-@", DealUserID = " + arryTemp[6] +
-@", Remark = " + arryTemp[7] +
-@", RemindAdvanceDays = " + arryTemp[8] +
-@", Installment = " + arryTemp[9] +
-@" from Contract_ContractSquarePlan  where ID = " + RowID +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n update Contract_ContractInfo set PlanFund = isnull(PlanFund,0.00) -@orgSquareFund + " + arryTemp[4].ToString() + " where ID = " + arryTemp[0].ToString() +
-"\r\n if ( @@error != 0 ) \r\n rollback \r\n commit tran ";
+@" SquareTypeID = @p2" +
+@",SquareKind = @p1" +
+@", SquareRate = @p3" +
+@", SquareFund = @p4" +
+@", SquareDate = @p5" +
+@", DealUserID = @p6" +
+@", Remark = @p7" +
+@", RemindAdvanceDays = @p8" +
+@", Installment = @p9" +
+@" from Contract_ContractSquarePlan  where ID = @RowID" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set PlanFund = isnull(PlanFund,0.00) -@orgSquareFund + @p4 where ID = @p0" +
+"\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
 
-            ReturnCode rc = COSystemLib.DataSource.Execute(mySql,null);
+            ParameterList lst = ParamValueHelper.ToParameterList(arryTemp);
+            lst.addParameter("@RowID", SqlDbType.VarChar, 100, RowID);
+            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, lst);
             if (rc.Code < 0)
             {
                 throw new Exception(rc.Summary);
@@ -175,9 +177,15 @@ namespace ContractManagerLib
 
         public bool ExistSquareFact(string ids)
         {
-            string Sql = "select 1 from Contract_ContractSquareFact where SquarePlanID in(" + ids + ") ";
+            string[] idArr = ids.Split(',');
+            string names = "";
+            for (int i = 0; i < idArr.Length; i++)
+            {
+                names = names + "@p" + i + ",";
+            }
+            string Sql = "select 1 from Contract_ContractSquareFact where SquarePlanID in(" + names.TrimEnd(',') + ") ";
             DataTable dt = new DataTable();
-            DataSource.Query(Sql, null, dt);
+            DataSource.Query(Sql, ParamValueHelper.ToParameterList(idArr), dt);
             return dt.Rows.Count >=1 ;
         }
 	}

@@ -400,7 +400,7 @@ namespace ContractManagerLib
 
             for (int i = 0; i < ParamValues.Length; i++)
             {
-                paramValue += ParamValues[i] + ",";
+                paramValue += "@p" + i + ",";
             }
             paramValue = paramValue.TrimEnd(',');
             Sql += "insert into Contract_ContractInfo (ContractID, ContractName, CustomerID,SupplierID, DepartmentID,CatalogID  ," +
@@ -408,7 +408,7 @@ namespace ContractManagerLib
                 "Content,Remark,PartyCName,ServiceType,FloorArea,BuildingArea,ServicesArea,ApproveDate,YearFund," +
             "FileID,BusinessType,DeliverDate,ChargeFund ,Number,ContractPeriod,SupportArea,ProjectAddress,StreetCommunity,ArchiveContractCount,CellNum)  values (" +
             paramValue + ")\r\n";
-            ReturnCode mRet = DataSource.Execute(Sql, null);
+            ReturnCode mRet = DataSource.Execute(Sql, ParamValueHelper.ToParameterList(ParamValues));
             if (mRet.Code < 0)
             {
                 throw new Exception(mRet.Summary);
@@ -459,12 +459,12 @@ namespace ContractManagerLib
 
             for (int i = 1; i < ParamValues.Length; i++)
             {
-                paramValue += ParamValues[i] + ",";
+                paramValue += "@p" + i + ",";
             }
             paramValue = paramValue.TrimEnd(',');
             Sql += " declare @ContractID varchar(100) \r\n declare @MaxID bigint \r\n declare @year varchar(4) \r\n " +
 "declare @number int \r\n declare @begin int \r\n declare @end int  \r\n declare @yearbegin int \r\n " +
- " set @year = '' \r\n set @number = 0 \r\n select @ContractID = " + ParamValues[0] + " \r\n";
+ " set @year = '' \r\n set @number = 0 \r\n select @ContractID = @p0 \r\n";
             if (ParamValues[0].IndexOf("[Year]") > 0 || ParamValues[0].IndexOf("[Number]{") > 0)
             {
                 Sql += " select @yearbegin = charindex('[Year]',@ContractID) \r\n if (  @yearbegin > 0  \r\n" +
@@ -479,11 +479,11 @@ namespace ContractManagerLib
 		"end \r\n "+
 "if ( @year <> '' and @number <> 0 ) \r\n" +
 "begin " +
-		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@yearbegin + 4,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring(ContractID,@yearbegin ,4) = @year and substring ( ContractID,@yearbegin + 4,@number) != '' \r\n" +
+		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@yearbegin + 4,@number))),0) + 1 from Contract_ContractInfo where CatalogID = @p5 and substring(ContractID,@yearbegin ,4) = @year and substring ( ContractID,@yearbegin + 4,@number) != '' \r\n" +
 	"end \r\n " +
 "if ( @year = '' and @number <> 0 ) \r\n" +
 "begin " +
-		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring ( ContractID,@begin-8,@number) != '' \r\n" +
+		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID = @p5 and substring ( ContractID,@begin-8,@number) != '' \r\n" +
 	"end \r\n "
  +  "if ( @yearbegin = 0 ) \r\n" +
 		"\t\tselect @yearbegin = @begin - 8  \r\n" +
@@ -496,10 +496,10 @@ namespace ContractManagerLib
                 "PayDirection, SquareTypeID ,ContractStatus ,Fund ,SignDate, BeginDate ,EndDate ,DealUserID ," +
                 "Content,Remark,PartyCName,ServiceType,FloorArea,BuildingArea,ServicesArea,ApproveDate,YearFund," +
             "FileId,BusinessType,DeliverDate,ChargeFund,Number,ContractPeriod,SupportArea,ProjectAddress,StreetCommunity,ArchiveContractCount,CellNum,RelateID  )  values ( @ContractID," +
-            paramValue + ","+
-        RelateID +
-        ")\r\n";
-            ReturnCode mRet = DataSource.Execute(Sql, null);
+            paramValue + ", @RelateID)\r\n";
+            ParameterList lst = ParamValueHelper.ToParameterList(ParamValues);
+            lst.addParameter("@RelateID", SqlDbType.VarChar, 100, RelateID);
+            ReturnCode mRet = DataSource.Execute(Sql, lst);
             if (mRet.Code < 0)
             {
                 throw new Exception(mRet.Summary);
@@ -518,7 +518,7 @@ namespace ContractManagerLib
             string ret = "";
             string Sql = string.Empty;
             string[] ParamValues = ParamValue.Split('§');
-            Sql += " declare @ContractID varchar(100) \r\n select @ContractID = " + ParamValues[0] + " \r\n";
+            Sql += " declare @ContractID varchar(100) \r\n select @ContractID = @p0 \r\n";
             if (ParamValues[0].IndexOf("[Year]") > 0 || ParamValues[0].IndexOf("[Number]{") > 0)
             {
                 Sql += " declare @MaxID bigint \r\n declare @year varchar(4) \r\n " +
@@ -535,11 +535,11 @@ namespace ContractManagerLib
 		"end \r\n "+
 "if ( @year <> '' and @number <> 0 ) \r\n" +
 "begin " +
-		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@yearbegin + 4,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring(ContractID,@yearbegin ,4) = @year and substring ( ContractID,@yearbegin + 4,@number) != '' \r\n" +
+		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@yearbegin + 4,@number))),0) + 1 from Contract_ContractInfo where CatalogID = @p5 and substring(ContractID,@yearbegin ,4) = @year and substring ( ContractID,@yearbegin + 4,@number) != '' \r\n" +
 	"end \r\n " +
 "if ( @year = '' and @number <> 0 ) \r\n" +
 "begin " +
-		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID =" + ParamValues[5] + " and substring ( ContractID,@begin-8,@number) != '' \r\n" +
+		"\t\tselect @MaxID = isnull(max( convert(int,substring ( ContractID,@begin-8,@number))),0) + 1 from Contract_ContractInfo where CatalogID = @p5 and substring ( ContractID,@begin-8,@number) != '' \r\n" +
 	"end \r\n "
  +  "if ( @yearbegin = 0 ) \r\n" +
 		"\t\tselect @yearbegin = @begin - 8  \r\n" +
@@ -549,42 +549,44 @@ namespace ContractManagerLib
             }
             Sql += " update Contract_ContractInfo set " +
                 " ContractID = @ContractID ," +
-                "ContractName = " + ParamValues[1] + ", " +
-                "CustomerID = " + ParamValues[2] + ", " +
-                "SupplierID = " + ParamValues[3] + ", " +
-                "DepartmentID = " + ParamValues[4] + ", " +
-                "CatalogID = " + ParamValues[5] + ", " +
-                "PayDirection = " + ParamValues[6] + ", " +
-                "SquareTypeID = " + ParamValues[7] + ", " +
-                "ContractStatus = " + ParamValues[8] + ", " +
-                "Fund = " + ParamValues[9] + ", " +
-                "SignDate = " + ParamValues[10] + ", " +
-                "BeginDate = " + ParamValues[11] + ", " +
-                "EndDate = " + ParamValues[12] + ", " +
-                "DealUserID = " + ParamValues[13] + ", " +
-                "Content = " + ParamValues[14] + ", " +
-                "Remark = " + ParamValues[15] + ", " +
-                "PartyCName = " + ParamValues[16] + ", " +
-                "ServiceType = " + ParamValues[17] + ", " +
-                "FloorArea  = " + ParamValues[18] + ", " +
-                "BuildingArea  = " + ParamValues[19] + ", " +
-                "ServicesArea   = " + ParamValues[20] + ", " +
-                "ApproveDate  = " + ParamValues[21] + ", " +
-                "YearFund = " + ParamValues[22] + ", " +
-                "FileID = " + ParamValues[23] + ", " +
-                "DeliverDate = " + ParamValues[25] + ", " +
-                "BusinessType = " + ParamValues[24] + ", " +
-                "ChargeFund = " + ParamValues[26] + ", " +
-                        " Number = " + ParamValues[27] + ", " +
-                         " ContractPeriod = " + ParamValues[28] + ", " +
-                          " SupportArea = " + ParamValues[29] + ", " +
-                           " ProjectAddress = " + ParamValues[30] + ", " +
-                            " StreetCommunity = " + ParamValues[31] + ", " +
-                             " ArchiveContractCount = " + ParamValues[32] + ", " +
-                                " CellNum = " + ParamValues[33] +
+                "ContractName = @p1, " +
+                "CustomerID = @p2, " +
+                "SupplierID = @p3, " +
+                "DepartmentID = @p4, " +
+                "CatalogID = @p5, " +
+                "PayDirection = @p6, " +
+                "SquareTypeID = @p7, " +
+                "ContractStatus = @p8, " +
+                "Fund = @p9, " +
+                "SignDate = @p10, " +
+                "BeginDate = @p11, " +
+                "EndDate = @p12, " +
+                "DealUserID = @p13, " +
+                "Content = @p14, " +
+                "Remark = @p15, " +
+                "PartyCName = @p16, " +
+                "ServiceType = @p17, " +
+                "FloorArea  = @p18, " +
+                "BuildingArea  = @p19, " +
+                "ServicesArea   = @p20, " +
+                "ApproveDate  = @p21, " +
+                "YearFund = @p22, " +
+                "FileID = @p23, " +
+                "DeliverDate = @p25, " +
+                "BusinessType = @p24, " +
+                "ChargeFund = @p26, " +
+                        " Number = @p27, " +
+                         " ContractPeriod = @p28, " +
+                          " SupportArea = @p29, " +
+                           " ProjectAddress = @p30, " +
+                            " StreetCommunity = @p31, " +
+                             " ArchiveContractCount = @p32, " +
+                                " CellNum = @p33" +
                  
-                 " from Contract_ContractInfo  where ID = " + RowID + "\r\n";
-            ReturnCode mRet = DataSource.Execute(Sql, null);
+                 " from Contract_ContractInfo  where ID = @RowID\r\n";
+            ParameterList lst = ParamValueHelper.ToParameterList(ParamValues);
+            lst.addParameter("@RowID", SqlDbType.VarChar, 100, RowID);
+            ReturnCode mRet = DataSource.Execute(Sql, lst);
             if (mRet.Code < 0)
             {
                 throw new Exception(mRet.Summary);
