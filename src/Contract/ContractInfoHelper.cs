@@ -352,8 +352,8 @@ namespace ContractManagerLib
         /// <returns></returns>
         public override void SetWhereSql(string BindCondition)
         {
-            Hashtable prameter = new Hashtable();
-            WhereSql += PaginationQuery.GetStandardWhereSql(BindCondition, out prameter);
+            Hashtable htSearchFields;
+            WhereSql += PaginationQuery.GetStandardWhereSql(BindCondition, out htSearchFields);
             DefineWhereSql(WhereSql);
         }
         #region 增删改方法

@@ -97,8 +97,8 @@ namespace ContractManagerLib
         /// <param name="BindCondition"></param>
         public override void SetWhereSql(string BindCondition)
         {
-            Hashtable ht = new Hashtable();
-            this.WhereSql += PaginationQuery.GetStandardWhereSql(BindCondition, out ht);
+            Hashtable htSearchFields;
+            this.WhereSql += PaginationQuery.GetStandardWhereSql(BindCondition, out htSearchFields);
             base.DefineWhereSql(this.WhereSql);
         }
         #endregion
