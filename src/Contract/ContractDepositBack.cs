@@ -54,7 +54,6 @@ namespace ContractManagerLib
         /// <returns></returns>
         public ReturnCode Insert(Hashtable ht,string ID)
         {
-            ReturnCode rc=new ReturnCode();
             StringBuilder str = new StringBuilder();
             StringBuilder str1 = new StringBuilder();
             
@@ -78,7 +77,7 @@ namespace ContractManagerLib
 
             Sql += "Commit Transaction";
 
-            rc= DataSource.Execute(Sql, null);
+            ReturnCode rc = DataSource.Execute(Sql, null);
 
             return rc;
 
@@ -119,7 +118,6 @@ namespace ContractManagerLib
         }
         public ReturnCode Check(string RowID, string IsCheck)
         {
-            ReturnCode rc = new ReturnCode();
             string Sql = "BEGIN TRAN \n";
             //更新审核状态
             Sql += " Update Contract_ContractDepositBack Set IsCheck = '" + (IsCheck ?? "").Replace("'", "''") + "' Where ID= '" + (RowID ?? "").Replace("'", "''") + "' \n";
@@ -145,7 +143,7 @@ namespace ContractManagerLib
 
             Sql += " COMMIT TRAN \n";
 
-            rc = DataSource.Execute(Sql, null);
+            ReturnCode rc = DataSource.Execute(Sql, null);
 
             return rc;
         }
@@ -158,9 +156,7 @@ namespace ContractManagerLib
         {
             string Sql = "delete FROM Contract_ContractDepositBack WHERE ID='" + (RowID ?? "").Replace("'", "''") + "'";
 
-            ReturnCode rc = new ReturnCode();
-
-            rc = DataSource.Execute(Sql, null);
+            ReturnCode rc = DataSource.Execute(Sql, null);
             return rc;
         }
     }

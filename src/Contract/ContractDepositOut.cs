@@ -57,7 +57,6 @@ namespace ContractManagerLib
         /// <returns></returns>
         public ReturnCode Insert(Hashtable ht,string ID)
         {
-            ReturnCode rc=new ReturnCode();
             StringBuilder str = new StringBuilder();
             StringBuilder str1 = new StringBuilder();
             
@@ -81,7 +80,7 @@ namespace ContractManagerLib
 
             Sql += "Commit Transaction";
 
-            rc= DataSource.Execute(Sql, null);
+            ReturnCode rc = DataSource.Execute(Sql, null);
 
             return rc;
 
@@ -148,9 +147,7 @@ namespace ContractManagerLib
         {
             string Sql = "delete FROM Contract_ContractDepositOut WHERE ID='" + (RowID ?? "").Replace("'", "''") + "'";
 
-            ReturnCode rc = new ReturnCode();
-
-            rc = DataSource.Execute(Sql, null);
+            ReturnCode rc = DataSource.Execute(Sql, null);
             return rc;
         }
     }

@@ -604,7 +604,7 @@ namespace ContractManagerLib
             ParameterList lst = new ParameterList();
             lst.addParameter("@ContractCatalogId", SqlDbType.VarChar, 100, contractCatalogId);
             DataTable dt = new DataTable();
-            ReturnCode rt = DataSource.RunProc("Contract_GetMaxContractID", lst, dt);
+            DataSource.RunProc("Contract_GetMaxContractID", lst, dt);
             if (dt.Rows.Count > 0)
                 return dt.Rows[0][0].ToString();
             else

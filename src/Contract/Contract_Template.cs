@@ -11,8 +11,6 @@ namespace ContractManagerLib
     {
         public ReturnCode InsertData(Hashtable ht,long UserID)
         {
-            ReturnCode rc=null;
-            string Sql = string.Empty;
             string Values = "";
             string valuesstr = "";
             foreach (DictionaryEntry de in ht)
@@ -21,10 +19,10 @@ namespace ContractManagerLib
                 valuesstr = valuesstr + "'" + de.Value.ToString().Replace("'", "''") + "',";
             }
             Values = Values + "CreateUserID,UpdateUserID";
-            valuesstr = valuesstr + UserID + "," + UserID + "";
-            Sql = "insert into OA_Contract_Template (" + Values + ") values (" + valuesstr + ")";
+            valuesstr = valuesstr + UserID + "," + UserID;
+            string Sql = "insert into OA_Contract_Template (" + Values + ") values (" + valuesstr + ")";
            
-            rc =DataSource.Execute(Sql,null);
+            ReturnCode rc = DataSource.Execute(Sql,null);
             return rc;
         }
         public DataTable Query(Hashtable ht, out int totalCount)
@@ -38,18 +36,16 @@ namespace ContractManagerLib
 
         public ReturnCode UpdateData(System.Collections.Hashtable ht, long UserID, long RowID)
         {
-            ReturnCode rc = null;
             string Fieldstr = string.Empty;
-            string Sql = string.Empty;
             foreach (DictionaryEntry de in ht)
             {
                 Fieldstr = Fieldstr + de.Key.ToString() + "='" + de.Value.ToString().Replace("'", "''") + "',";
             }
             Fieldstr = Fieldstr + " UpdateUserID=" + UserID + ",";
             Fieldstr = Fieldstr + " UpdateTime='" + System.DateTime.Now + "'";
-            Sql = "update OA_Contract_Template set " + Fieldstr + " where id=" + RowID; 
+            string Sql = "update OA_Contract_Template set " + Fieldstr + " where id=" + RowID; 
 
-            rc = DataSource.Execute(Sql,null);
+            ReturnCode rc = DataSource.Execute(Sql,null);
             return rc;
         }
         /// <summary>
@@ -59,10 +55,8 @@ namespace ContractManagerLib
         /// <returns></returns>
         public ReturnCode Delete(int id)
         {
-            string Sql = "";
-            ReturnCode rc = new ReturnCode();
-            Sql = "delete OA_Contract_Template where id=" + id;
-            rc = DataSource.Execute(Sql,null);
+            string Sql = "delete OA_Contract_Template where id=" + id;
+            ReturnCode rc = DataSource.Execute(Sql,null);
             return rc;
         }
         /// <summary>
@@ -80,8 +74,7 @@ namespace ContractManagerLib
 
         public DataTable GetDepartMentColumnValue(string DepartmentID)
         {
-            string Sql = "";
-            Sql = "select * from System_Department WITH (NOLOCK) where DepartmentID = @DepartmentID";
+            string Sql = "select * from System_Department WITH (NOLOCK) where DepartmentID = @DepartmentID";
             ParameterList lst = new ParameterList();
             lst.addParameter("@DepartmentID", SqlDbType.VarChar, 100, DepartmentID);
             DataTable dt = new DataTable();

@@ -119,7 +119,7 @@ namespace ContractManagerLib
             string[] arryTemp = ParamValue.Split(new char[]{'§'});
             for(int i = 0 ; i < arryTemp.Length ; i++)
             {
-                if (i ==  7 && arryTemp[i].ToString().Replace(" ","") == "''")
+                if (i ==  7 && arryTemp[i].Replace(" ","") == "''")
                     tempStr += "null,";
                 else
                     tempStr = tempStr  + "@p" + i + ",";
@@ -166,7 +166,7 @@ namespace ContractManagerLib
 @", SquareFund = @p4" +
 @", SquareDate = @p5" +
 @", BillNo = @p6" +
-@", BillDate = " + ((arryTemp[7].ToString().Replace(" ","") == "''")?" null ":"@p7") +
+@", BillDate = " + ((arryTemp[7].Replace(" ","") == "''")?" null ":"@p7") +
 @", DealUserID = @p8" +
 @", Remark = @p9" +
 @", discountFund = @p10" +
