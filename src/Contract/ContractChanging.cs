@@ -98,23 +98,23 @@ namespace ContractManagerLib
         {
             string Result = "";
             string StrSql = string.Empty;
-            string StrSql1 = "";
+            string paramNames = "";
 
             string[] ParamValueArr = ParamValue.Split('§');
 
             for (int i = 0; i < ParamValueArr.Length; i++)
             {
-                StrSql1 = StrSql1 + "@p" + i + ",";
+                paramNames = paramNames + "@p" + i + ",";
             }
 
 
-            StrSql1 = StrSql1.TrimEnd(',');
+            paramNames = paramNames.TrimEnd(',');
 
 
 
             StrSql = StrSql + " begin tran  \r\n" +
                              " insert into Contract_ContractChanging (ContractID, PreContractStatus,ContractStatus ,ChangingReason , Reason ,OperatorDate,DealUserID ,Remark  )  " +
-                             " values (" + StrSql1 + ")\r\n " +
+                             " values (" + paramNames + ")\r\n " +
                              " if ( @@error != 0 ) \r\n begin rollback return end \r\n" +
                              " update Contract_ContractInfo set ContractStatus = @p2 where ID = @p0\r\n " +
                              " if ( @@error != 0 ) \r\n begin rollback return end \r\n" +

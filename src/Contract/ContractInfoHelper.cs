@@ -366,7 +366,7 @@ namespace ContractManagerLib
         {
             string ret = "";
             string Sql = string.Empty;
-            string paramValue = "";
+            string paramNames = "";
             string[] ParamValues = ParamValue.Split('§');
             #region 参数
             //1. 合同编号
@@ -400,14 +400,14 @@ namespace ContractManagerLib
 
             for (int i = 0; i < ParamValues.Length; i++)
             {
-                paramValue += "@p" + i + ",";
+                paramNames += "@p" + i + ",";
             }
-            paramValue = paramValue.TrimEnd(',');
+            paramNames = paramNames.TrimEnd(',');
             Sql += "insert into Contract_ContractInfo (ContractID, ContractName, CustomerID,SupplierID, DepartmentID,CatalogID  ," +
                 "PayDirection, SquareTypeID ,ContractStatus ,Fund ,SignDate, BeginDate ,EndDate ,DealUserID ," +
                 "Content,Remark,PartyCName,ServiceType,FloorArea,BuildingArea,ServicesArea,ApproveDate,YearFund," +
             "FileID,BusinessType,DeliverDate,ChargeFund ,Number,ContractPeriod,SupportArea,ProjectAddress,StreetCommunity,ArchiveContractCount,CellNum)  values (" +
-            paramValue + ")\r\n";
+            paramNames + ")\r\n";
             ReturnCode mRet = DataSource.Execute(Sql, ParamValueHelper.ToParameterList(ParamValues));
             if (mRet.Code < 0)
             {
@@ -425,7 +425,7 @@ namespace ContractManagerLib
         {
             string ret = "";
             string Sql = string.Empty;
-            string paramValue = "";
+            string paramNames = "";
             string[] ParamValues = ParamValue.Split('§');
             #region 参数
             //1. 合同编号
@@ -459,9 +459,9 @@ namespace ContractManagerLib
 
             for (int i = 1; i < ParamValues.Length; i++)
             {
-                paramValue += "@p" + i + ",";
+                paramNames += "@p" + i + ",";
             }
-            paramValue = paramValue.TrimEnd(',');
+            paramNames = paramNames.TrimEnd(',');
             Sql += " declare @ContractID varchar(100) \r\n declare @MaxID bigint \r\n declare @year varchar(4) \r\n " +
 "declare @number int \r\n declare @begin int \r\n declare @end int  \r\n declare @yearbegin int \r\n " +
  " set @year = '' \r\n set @number = 0 \r\n select @ContractID = @p0 \r\n";
@@ -496,7 +496,7 @@ namespace ContractManagerLib
                 "PayDirection, SquareTypeID ,ContractStatus ,Fund ,SignDate, BeginDate ,EndDate ,DealUserID ," +
                 "Content,Remark,PartyCName,ServiceType,FloorArea,BuildingArea,ServicesArea,ApproveDate,YearFund," +
             "FileId,BusinessType,DeliverDate,ChargeFund,Number,ContractPeriod,SupportArea,ProjectAddress,StreetCommunity,ArchiveContractCount,CellNum,RelateID  )  values ( @ContractID," +
-            paramValue + ", @RelateID)\r\n";
+            paramNames + ", @RelateID)\r\n";
             ParameterList lst = ParamValueHelper.ToParameterList(ParamValues);
             lst.addParameter("@RelateID", SqlDbType.VarChar, 100, RelateID);
             ReturnCode mRet = DataSource.Execute(Sql, lst);

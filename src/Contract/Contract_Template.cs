@@ -11,16 +11,16 @@ namespace ContractManagerLib
     {
         public ReturnCode InsertData(Hashtable ht,long UserID)
         {
-            string Values = "";
+            string Fieldstr = "";
             string valuesstr = "";
             foreach (DictionaryEntry de in ht)
             {
-                Values = Values + de.Key.ToString() + ",";
+                Fieldstr = Fieldstr + de.Key.ToString() + ",";
                 valuesstr = valuesstr + "'" + de.Value.ToString().Replace("'", "''") + "',";
             }
-            Values = Values + "CreateUserID,UpdateUserID";
+            Fieldstr = Fieldstr + "CreateUserID,UpdateUserID";
             valuesstr = valuesstr + UserID + "," + UserID;
-            string Sql = "insert into OA_Contract_Template (" + Values + ") values (" + valuesstr + ")";
+            string Sql = "insert into OA_Contract_Template (" + Fieldstr + ") values (" + valuesstr + ")";
            
             ReturnCode rc = DataSource.Execute(Sql,null);
             return rc;

@@ -115,19 +115,19 @@ namespace ContractManagerLib
             string errmsg = "";
             string mySql = String.Empty;
 
-            string tempStr = "";
-            string[] arryTemp = ParamValue.Split(new char[]{'§'});
-            for(int i = 0 ; i < arryTemp.Length ; i++)
+            string paramNames = "";
+            string[] ParamValueArr = ParamValue.Split(new char[]{'§'});
+            for(int i = 0 ; i < ParamValueArr.Length ; i++)
             {
-                if (i ==  7 && arryTemp[i].Replace(" ","") == "''")
-                    tempStr += "null,";
+                if (i ==  7 && ParamValueArr[i].Replace(" ","") == "''")
+                    paramNames += "null,";
                 else
-                    tempStr = tempStr  + "@p" + i + ",";
+                    paramNames = paramNames  + "@p" + i + ",";
             }
-            tempStr = tempStr.TrimEnd(new char[]{','});
+            paramNames = paramNames.TrimEnd(new char[]{','});
 
             mySql = mySql + " begin tran  \r\ninsert into Contract_ContractSquareFact (ContractID, SquarePlanID,SquareKind ,SquareTypeID , SquareFund ,SquareDate ,BillNo,BillDate,DealUserID ,Remark,discountFund,ReceivedBank,InvoicedAmount  )  values ("
-    + tempStr
+    + paramNames
     + ")\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set FactFund = isnull(FactFund,0.00) + @p4,discountFund=isnull(discountFund,0.00)+@p10 where ID = @p0"
     + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set IsSquare = case when (FactFund+discountFund) >= Fund then  1 else  0 end  where ID = @p0"
     + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set FactFund = isnull(FactFund,0.00) + @p4,discountFund=isnull(discountFund,0.00)+@p10 where ID =  @p1"
@@ -136,7 +136,7 @@ namespace ContractManagerLib
     + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00) + @p12 where ID =  @p1"
     + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
       
-            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, ParamValueHelper.ToParameterList(arryTemp));
+            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, ParamValueHelper.ToParameterList(ParamValueArr));
             if (rc.Code < 0)
             {
                 throw new Exception(rc.Summary);
@@ -156,7 +156,7 @@ namespace ContractManagerLib
             string errmsg = "";
             string mySql = String.Empty;
 
-            string[] arryTemp = ParamValue.Split(new char[] { '§' });
+            string[] ParamValueArr = ParamValue.Split(new char[] { '§' });
 
             mySql = mySql + " declare @orgSquareFund money,@orgdiscountFund money,@orgInvoicedAmount money,@orgSquarePlanID int select @orgSquareFund = isnull(SquareFund,0.00), @orgdiscountFund=isnull(discountFund,0.00), @orgInvoicedAmount=isnull(InvoicedAmount,0.00), @orgSquarePlanID=SquarePlanID from Contract_ContractSquareFact where ID = @RowID" +
 "\r\n begin tran  \r\n update Contract_ContractSquareFact set " +
@@ -166,7 +166,7 @@ namespace ContractManagerLib
 @", SquareFund = @p4" +
 @", SquareDate = @p5" +
 @", BillNo = @p6" +
-@", BillDate = " + ((arryTemp[7].Replace(" ","") == "''")?" null ":"@p7") +
+@", BillDate = " + ((ParamValueArr[7].Replace(" ","") == "''")?" null ":"@p7") +
 @", DealUserID = @p8" +
 @", Remark = @p9" +
 @", discountFund = @p10" +
@@ -182,7 +182,7 @@ namespace ContractManagerLib
 "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractSquarePlan  set InvoicedAmount = isnull(InvoicedAmount,0.00) + @p12 where ID =  @p1" +
 "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
 
-            ParameterList lst = ParamValueHelper.ToParameterList(arryTemp);
+            ParameterList lst = ParamValueHelper.ToParameterList(ParamValueArr);
             lst.addParameter("@RowID", SqlDbType.VarChar, 100, RowID);
             ReturnCode rc = COSystemLib.DataSource.Execute(mySql, lst);
             if (rc.Code < 0)

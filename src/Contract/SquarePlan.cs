@@ -115,20 +115,20 @@ namespace ContractManagerLib
             string errmsg = "";
             string mySql = String.Empty;
 
-            string tempStr = "";
-            string[] arryTemp = ParamValue.Split(new char[]{'§'});
-            for(int i = 0 ; i < arryTemp.Length ; i++)
+            string paramNames = "";
+            string[] ParamValueArr = ParamValue.Split(new char[]{'§'});
+            for(int i = 0 ; i < ParamValueArr.Length ; i++)
             {
-                tempStr = tempStr  + "@p" + i + ",";
+                paramNames = paramNames  + "@p" + i + ",";
             }
-            tempStr = tempStr.TrimEnd(new char[]{','});
+            paramNames = paramNames.TrimEnd(new char[]{','});
 
             mySql = mySql + " begin tran  \r\ninsert into Contract_ContractSquarePlan (ContractID, SquareKind ,SquareTypeID ,SquareRate, SquareFund ,SquareDate ,DealUserID ,Remark ,RemindAdvanceDays,Installment )  values ("
-    + tempStr
+    + paramNames
     + ")\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set PlanFund = isnull(PlanFund,0.00) + @p4 where ID = @p0"
     + "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
 
-            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, ParamValueHelper.ToParameterList(arryTemp));
+            ReturnCode rc = COSystemLib.DataSource.Execute(mySql, ParamValueHelper.ToParameterList(ParamValueArr));
             if (rc.Code < 0)
             {
                 throw new Exception(rc.Summary);
@@ -148,7 +148,7 @@ namespace ContractManagerLib
             string errmsg = "";
             string mySql = String.Empty;
 
-            string[] arryTemp = ParamValue.Split(new char[] { '§' });
+            string[] ParamValueArr = ParamValue.Split(new char[] { '§' });
 
             mySql = mySql + " declare @orgSquareFund money select @orgSquareFund = isnull(SquareFund,0.00) from Contract_ContractSquarePlan where ID = @RowID" +
 "\r\n begin tran  \r\nupdate Contract_ContractSquarePlan set " +
@@ -165,7 +165,7 @@ namespace ContractManagerLib
 "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n update Contract_ContractInfo set PlanFund = isnull(PlanFund,0.00) -@orgSquareFund + @p4 where ID = @p0" +
 "\r\n if ( @@error != 0 ) \r\n begin rollback return end \r\n commit tran ";
 
-            ParameterList lst = ParamValueHelper.ToParameterList(arryTemp);
+            ParameterList lst = ParamValueHelper.ToParameterList(ParamValueArr);
             lst.addParameter("@RowID", SqlDbType.VarChar, 100, RowID);
             ReturnCode rc = COSystemLib.DataSource.Execute(mySql, lst);
             if (rc.Code < 0)
@@ -178,12 +178,12 @@ namespace ContractManagerLib
         public bool ExistSquareFact(string ids)
         {
             string[] idArr = ids.Split(',');
-            string names = "";
+            string paramNames = "";
             for (int i = 0; i < idArr.Length; i++)
             {
-                names = names + "@p" + i + ",";
+                paramNames = paramNames + "@p" + i + ",";
             }
-            string Sql = "select 1 from Contract_ContractSquareFact where SquarePlanID in(" + names.TrimEnd(',') + ") ";
+            string Sql = "select 1 from Contract_ContractSquareFact where SquarePlanID in(" + paramNames.TrimEnd(',') + ") ";
             DataTable dt = new DataTable();
             DataSource.Query(Sql, ParamValueHelper.ToParameterList(idArr), dt);
             return dt.Rows.Count >=1 ;
