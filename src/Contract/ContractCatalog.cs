@@ -24,7 +24,7 @@ namespace ContractManagerLib
         /// <param name="General"></param>
         public void BandSelect(System.Web.UI.WebControls.ListControl ddlTmp,string General)
         {
-            DataTable dt = new ContractCatalog().queryAll();
+            DataTable dt = queryAll();
 
             Tree tmpTree = new Tree(dt);
 
